@@ -137,7 +137,7 @@ public class GameController : MonoBehaviour
     void Start()
     {
         if (easyBtn    != null) easyBtn.onClick.AddListener(() => { UiSelect(); StartGame(DifficultyMode.Easy);    });
-        if (mediumBtn  != null) mediumBtn.onClick.AddListener(() => { UiSelect(); StartGame(DifficultyMode.Medium);  });
+        if (mediumBtn  != null) mediumBtn.onClick.AddListener(() => { UiSelect(); StartGame(DifficultyMode.Normal);  });
         if (hardBtn    != null) hardBtn.onClick.AddListener(() => { UiSelect(); StartGame(DifficultyMode.Hard);    });
         if (scalingBtn != null) scalingBtn.onClick.AddListener(() => { UiSelect(); StartGame(DifficultyMode.Scaling); });
 
@@ -375,6 +375,7 @@ public class GameController : MonoBehaviour
         targetScoreText.gameObject.SetActive(true);
         targetScoreText.fontSize = startFont;
         targetScoreText.text = "0";
+        OnReveal();
 
         var tween = Tween.Custom(0f, 1f, countUpDuration, t =>
         {
@@ -451,6 +452,12 @@ public class GameController : MonoBehaviour
         if (!enableJuice) return;
         if (screenShake != null) screenShake.Shake();
         if (AudioManager.Instance != null) AudioManager.Instance.PlayWrong();
+    }
+
+    void OnReveal()
+    {
+        if (!enableJuice) return;
+        if (AudioManager.Instance != null) AudioManager.Instance.PlayReveal();
     }
 
     void OnWin()

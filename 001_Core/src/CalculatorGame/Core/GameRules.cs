@@ -40,6 +40,14 @@ namespace CalculatorGame.Core
         public bool RandomModifiers;
     }
 
+    public struct GameSpec
+    {
+        public int Level;
+        public DifficultyMode Mode;
+        public int[] Targets;
+        public int Quota;
+    }
+
     /// <summary>The single source of truth for the single-player rules.
     /// Numbers only live here.</summary>
     public static class GameRules

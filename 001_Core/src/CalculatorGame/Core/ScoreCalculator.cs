@@ -2,16 +2,6 @@ using System;
 
 namespace CalculatorGame.Core
 {
-    public struct DifficultySettings
-    {
-        public float QuotaScale;
-        public float ScoreMultiplier;
-        public bool TemplateFatigue;
-        public bool MistakeBuffer;
-        public int CharLimit;
-        public bool RandomModifiers;
-    }
-
     public enum RoundRejection
     {
         None,
