@@ -42,6 +42,13 @@ public abstract class SceneTest : IDisposable
     /// <summary>The targets GameController's seeded generator gives for the first game.</summary>
     protected static int[] Targets(DifficultyMode mode) => new LevelGenerator(Seed).Generate(1, mode).Targets;
 
+    /// <summary>A laid-out child's left and top edges in its grid, and its size.</summary>
+    public static (float left, float top, float width, float height) Place(Transform t)
+    {
+        var rect = (RectTransform)t;
+        return (rect.anchoredPosition.x - rect.sizeDelta.x / 2, -rect.anchoredPosition.y - rect.sizeDelta.y / 2, rect.sizeDelta.x, rect.sizeDelta.y);
+    }
+
     /// <summary>Plays a Normal game of five misses, which ends on GAME OVER.</summary>
     protected static void LoseAGame()
     {
