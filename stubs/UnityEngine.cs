@@ -151,8 +151,6 @@ namespace UnityEngine
         public Vector3 localPosition;
 
         public Transform parent => parentTransform;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent)
         {
