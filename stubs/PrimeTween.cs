@@ -29,28 +29,31 @@ namespace PrimeTween
             return this;
         }
 
+        /// <summary>Stops every running tween on the target, without their OnComplete; returns how many.</summary>
+        public static int StopAll(object onTarget) => Running.RemoveAll(runner => ReferenceEquals(runner.target, onTarget));
+
         public static Tween Custom(float startValue, float endValue, float duration, Action<float> onValueChange, Ease ease = Ease.OutQuad) =>
             Start(duration, ease, t => onValueChange(Mathf.LerpUnclamped(startValue, endValue, t)));
 
         public static Tween Scale(Transform target, float startValue, float endValue, float duration, Ease ease = Ease.OutQuad) =>
-            Start(duration, ease, t => target.localScale = Vector3.one * Mathf.LerpUnclamped(startValue, endValue, t));
+            Start(duration, ease, t => target.localScale = Vector3.one * Mathf.LerpUnclamped(startValue, endValue, t), target);
 
         /// <summary>Shakes the scale by up to strength, frequency half-waves, fading out to the start scale.</summary>
         public static Tween PunchScale(Transform target, Vector3 strength, float duration, float frequency = 10, bool easeBetweenShakes = true)
         {
             var start = target.localScale;
-            return Start(duration, Ease.Linear, t => target.localScale = start + strength * (Mathf.Sin(t * frequency * Mathf.PI) * (1f - t)));
+            return Start(duration, Ease.Linear, t => target.localScale = start + strength * (Mathf.Sin(t * frequency * Mathf.PI) * (1f - t)), target);
         }
 
         public static Tween Color(Graphic target, UnityEngine.Color startValue, UnityEngine.Color endValue, float duration, Ease ease = Ease.OutQuad) =>
-            Start(duration, ease, t => target.color = UnityEngine.Color.LerpUnclamped(startValue, endValue, t));
+            Start(duration, ease, t => target.color = UnityEngine.Color.LerpUnclamped(startValue, endValue, t), target);
 
         public static Tween LocalEulerAngles(Transform target, Vector3 startValue, Vector3 endValue, float duration, Ease ease = Ease.OutQuad) =>
-            Start(duration, ease, t => target.localEulerAngles = Vector3.LerpUnclamped(startValue, endValue, t));
+            Start(duration, ease, t => target.localEulerAngles = Vector3.LerpUnclamped(startValue, endValue, t), target);
 
-        static Tween Start(float duration, Ease ease, Action<float> apply)
+        static Tween Start(float duration, Ease ease, Action<float> apply, object target = null)
         {
-            var runner = new Runner { duration = duration, ease = ease, apply = apply };
+            var runner = new Runner { duration = duration, ease = ease, apply = apply, target = target };
             Running.Add(runner);
             return new Tween(runner);
         }
@@ -90,6 +93,7 @@ namespace PrimeTween
             internal Ease ease;
             internal Action<float> apply;
             internal Action onComplete;
+            internal object target;
         }
     }
 }

@@ -147,7 +147,14 @@ namespace UnityEngine
         internal Transform parentTransform;
 
         public Vector3 localScale = Vector3.one;
-        public Vector3 localEulerAngles;
+        Vector3 _localEulerAngles;
+        /// <summary>As in the engine, each angle reads back within 0..360: -45 is stored as 315.</summary>
+        public Vector3 localEulerAngles
+        {
+            get => _localEulerAngles;
+            set => _localEulerAngles = new Vector3(Wrap(value.x), Wrap(value.y), Wrap(value.z));
+        }
+        static float Wrap(float angle) => angle - 360f * (float)Math.Floor(angle / 360f);
         public Vector3 localPosition;
 
         public Transform parent => parentTransform;
@@ -290,6 +297,14 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Log10(float f) => (float)Math.Log10(f);
         public static float Sin(float f) => (float)Math.Sin(f);
+        /// <summary>The shortest signed turn from current to target, within -180..180.</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (target - current) % 360f;
+            if (delta > 180f) delta -= 360f;
+            else if (delta <= -180f) delta += 360f;
+            return delta;
+        }
         public static float Lerp(float a, float b, float t) => LerpUnclamped(a, b, Clamp01(t));
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         /// <summary>Halves round to the even neighbour.</summary>

@@ -178,7 +178,14 @@ public class GameSceneTests : SceneTest
         Do("click Resume");
         Assert.NotNull(Find("Game"));
         Assert.Null(Find("Pause"));
-        Do("click Pause", "click Menu");
+        // Pausing again while the panel still shrinks away keeps it shown with its controls.
+        Do("click Pause");
+        Find("Resume").GetComponent<Button>().onClick.Invoke();
+        Player.Frame();
+        Find("PauseButton").GetComponent<Button>().onClick.Invoke();
+        Player.Wait(1f);
+        Assert.NotNull(Find("Resume"));
+        Do("click Menu");
         Assert.NotNull(Find("Normal"));
         Assert.Null(Find("Game"));
     }

@@ -31,7 +31,19 @@ public class SettingsSceneTests : SceneTest
     {
         Do("click Settings");
         Assert.False(Player.Execute("click Exit"));
-        Assert.Equal(-90f, Find("Panel").transform.localEulerAngles.y);
+        Assert.Equal(270f, Find("Panel").transform.localEulerAngles.y);
+
+        // Exit while the panel still flips open turns it on to the edge, not round the other way.
+        Player.Reset();
+        Program.BuildScene(Seed);
+        Player.Wait(1f);
+        Find("Settings").GetComponent<Button>().onClick.Invoke();
+        Player.Wait(0.1f);
+        Find("ExitButton").GetComponent<Button>().onClick.Invoke();
+        Player.Wait(0.1f);
+        Assert.InRange(Find("Panel").transform.localEulerAngles.y, 270f, 330f);
+        Assert.False(Player.Execute("wait 0"));
+        Assert.Equal(270f, Find("Panel").transform.localEulerAngles.y, 3);
     }
 
     [Fact]

@@ -305,8 +305,8 @@ public class Calculator : MonoBehaviour
         char last = _expression[_expression.Length - 1];
         // A second operator replaces the trailing one: "5+" followed by × gives "5×".
         if (IsOperator(last)) { _expression = _expression.Substring(0, _expression.Length - 1) + op; }
-        else if (last == '(') { if (op == Sub) _expression += op; }
-        else _expression += op;
+        else if (last == '(') { if (op == Sub && !AtLimit()) _expression += op; }
+        else if (!AtLimit()) _expression += op;
         Refresh();
     }
 
@@ -358,7 +358,7 @@ public class Calculator : MonoBehaviour
     // Appends '%' after a number, ')' or '.'.
     private void Percent()
     {
-        if (_expression.Length == 0) { return; }
+        if (_expression.Length == 0 || AtLimit()) { return; }
         char last = _expression[_expression.Length - 1];
         if (char.IsDigit(last) || last == ')' || last == Dot) _expression += "%";
         Refresh();
@@ -418,7 +418,7 @@ public class Calculator : MonoBehaviour
         }
         catch (Exception)
         {
-            displayText.text = "Error";      // shown until the next input
+            if (displayText != null) displayText.text = "Error";      // shown until the next input
             // Refresh is skipped so "Error" stays visible. The empty expression with
             // _showingResult set makes the next digit start a fresh line.
             _expression = ""; _showingResult = true;

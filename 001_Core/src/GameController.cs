@@ -559,6 +559,9 @@ public class GameController : MonoBehaviour
         if (panel == null) return;
         // Checked before activation. The generic pop scales from 0.85 to 1 over panelPopDuration.
         bool hasFlip = panel.TryGetComponent<UIFlipIn>(out _);
+        // A hide tween still running would deactivate the panel when it completes, so that hide is
+        // finished now and the panel is shown afresh.
+        if (panel.activeSelf && Tween.StopAll(panel.transform) > 0) { panel.SetActive(false); panel.transform.localScale = Vector3.one; }
         panel.SetActive(true);
         if (!hasFlip)
             Tween.Scale(panel.transform, 0.85f, 1f, panelPopDuration, panelPopEase);

@@ -77,9 +77,11 @@ public class UIFlipIn : MonoBehaviour
         ApplyEdgePivot();
         _tween.Stop();
         // Starts from the current angles, so closing mid-open continues from where the panel is
-        // instead of jumping to flat.
+        // instead of jumping to flat. They read back within 0..360 (-45 as 315), so they are made
+        // signed first, or the panel would turn nearly a full circle to a negative edge pose.
+        var from = _rt.localEulerAngles;
         _tween = Tween.LocalEulerAngles(
-                _rt, _rt.localEulerAngles, StartEuler(),
+                _rt, new Vector3(Mathf.DeltaAngle(0f, from.x), Mathf.DeltaAngle(0f, from.y), Mathf.DeltaAngle(0f, from.z)), StartEuler(),
                 duration, ease)
             .OnComplete(() => onComplete?.Invoke());
     }
