@@ -78,22 +78,22 @@ namespace CalculatorGame.Core
 
         ScoreBreakdown Evaluate(ExpressionInfo info, DifficultySettings settings)
         {
-            var s = new ScoreBreakdown { Base = 100 };
+            var s = new ScoreBreakdown { Base = GameRules.BaseClear };
             // Plus and minus each add 15, so using both gives 30.
-            if (info.HasPlus) s.AdditivePoints += 15;
-            if (info.HasMinus) s.AdditivePoints += 15;
-            if (info.HasMultiply) s.MultiplicativePoints += 35;
-            if (info.HasDivide) s.MultiplicativePoints += 35;
-            if (info.HasModulo) s.ModuloPoints = 60;
-            if (info.HasDecimal) s.DecimalBonus = 40;
-            if (info.DistinctPrimes >= 2) s.PrimeBonus = 25;
+            if (info.HasPlus) s.AdditivePoints += GameRules.AdditivePoints;
+            if (info.HasMinus) s.AdditivePoints += GameRules.AdditivePoints;
+            if (info.HasMultiply) s.MultiplicativePoints += GameRules.MultiplicativePoints;
+            if (info.HasDivide) s.MultiplicativePoints += GameRules.MultiplicativePoints;
+            if (info.HasModulo) s.ModuloPoints = GameRules.ModuloPoints;
+            if (info.HasDecimal) s.DecimalBonus = GameRules.DecimalBonus;
+            if (info.DistinctPrimes >= GameRules.PrimeBonusMinDistinct) s.PrimeBonus = GameRules.PrimeBonus;
 
             var multiplier = GameRules.DepthMultiplier(info.Depth);
             // Fatigue resets only the depth multiplier to 1; the mode multiplier still applies.
             var fatigued = settings.TemplateFatigue
                         && _lastSignature != null
                         && _lastSignature == info.Signature;
-            if (fatigued) multiplier = 1f;
+            if (fatigued) multiplier = GameRules.FatigueMultiplier;
 
             s.Multiplier = multiplier;
             s.ModeMultiplier = settings.ScoreMultiplier;
