@@ -349,7 +349,7 @@ public class GameController : MonoBehaviour
 
         // Only a game with five accepted rounds gets the count-up; any other finish goes straight
         // to the end screen.
-        if (_matchedCount >= 5)
+        if (_matchedCount >= GameRules.RoundsPerGame)
         {
             PlayQuotaReveal();
         }
