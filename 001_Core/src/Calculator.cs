@@ -186,10 +186,9 @@ public class Calculator : MonoBehaviour
                 skipped++;
                 continue;
             }
-            var act = action;
             // The click sound plays before the action. This listener is added next to any
             // listeners already set in the Inspector.
-            btn.onClick.AddListener(() => { Click(); act(); });
+            btn.onClick.AddListener(() => { Click(); action(); });
             mapped++;
         }
         Debug.Log($"[Calculator] Wired {mapped} buttons" + (skipped > 0 ? $", skipped {skipped}." : "."));

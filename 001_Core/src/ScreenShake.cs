@@ -51,10 +51,9 @@ public class ScreenShake : MonoBehaviour
         _tween = Tween.Custom(1f, 0f, duration, t =>
             {
                 if (target == null) return;
-                var k = t; // decays 1 -> 0 as the tween finishes
                 // With strength 20 at t = 0.5, each frame jumps to a random point within 10 units
                 // of the rest position.
-                target.anchoredPosition = _base + Random.insideUnitCircle * (strength * k);
+                target.anchoredPosition = _base + Random.insideUnitCircle * (strength * t);
             })
             .OnComplete(() =>
             {
