@@ -58,17 +58,17 @@ public class SettingsPanel : MonoBehaviour
 
     private void SyncFromAudio()
     {
-        var a = AudioManager.Instance;
+        var audio = AudioManager.Instance;
         // Without an AudioManager, every slider and label shows full volume (1, "100%").
-        float m = a != null ? a.MasterVolume : 1f;
-        float mu = a != null ? a.MusicVolume : 1f;
-        float s  = a != null ? a.SfxVolume : 1f;
-        if (masterSlider != null) masterSlider.SetValueWithoutNotify(m);
-        if (musicSlider  != null) musicSlider.SetValueWithoutNotify(mu);
-        if (sfxSlider    != null) sfxSlider.SetValueWithoutNotify(s);
-        UpdateLabel(masterLabel, m);
-        UpdateLabel(musicLabel, mu);
-        UpdateLabel(sfxLabel, s);
+        float master = audio != null ? audio.MasterVolume : 1f;
+        float music = audio != null ? audio.MusicVolume : 1f;
+        float sfx  = audio != null ? audio.SfxVolume : 1f;
+        if (masterSlider != null) masterSlider.SetValueWithoutNotify(master);
+        if (musicSlider  != null) musicSlider.SetValueWithoutNotify(music);
+        if (sfxSlider    != null) sfxSlider.SetValueWithoutNotify(sfx);
+        UpdateLabel(masterLabel, master);
+        UpdateLabel(musicLabel, music);
+        UpdateLabel(sfxLabel, sfx);
     }
 
     private void OnMasterChanged(float v)
